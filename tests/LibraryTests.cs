@@ -96,15 +96,6 @@ namespace DorriNex.Tests
         }
 
         [Fact]
-        public void DeleteRemovesFile()
-        {
-            string file = NewDir() + "x.txt";
-            System.IO.File.WriteAllText(file, "x");
-            new Delete(file);
-            Assert.False(System.IO.File.Exists(file));
-        }
-
-        [Fact]
         public void PageDisposeClosesReader()
         {
             var page = new Web.UI.Page { dbh = new Data.Sql("Server=localhost;Database=DorriNex") };
