@@ -5,7 +5,7 @@
     void UpFile_Click(object sender, EventArgs e)
     {
         UpFile up = new UpFile();
-        up.ValueChange(Server.MapPath("~/upload/"), 1024 * 1024, ".txt,.jpg,.png,.gif");
+        up.ValueChange(Server.MapPath("~/upload"), 1024 * 1024, ".txt,.jpg,.png,.gif");
         bool ok = up.Up(fileInput, fileName.Text);
         AlertHandleSucess(ok, result, "上传文件", "扩展名或大小不符合要求！");
         savedPath.Text = ok ? "upload/" + up.path : "";
@@ -15,7 +15,7 @@
     {
         UpImage up = new UpImage();
         UpImage.ImgValue v = new UpImage.ImgValue();
-        v.filePath = Server.MapPath("~/upload/");
+        v.filePath = Server.MapPath("~/upload");
         v.fileSize = 4 * 1024 * 1024;
         v.allowExtensions = new string[] { ".jpg", ".png", ".gif" };
         v.showWaterMark = waterMark.Checked;
@@ -27,7 +27,7 @@
         v.thumbType = thumbType.SelectedValue;
         v.thumbW = int.Parse(thumbW.Text);
         v.thumbH = int.Parse(thumbH.Text);
-        v.thumbPath = Server.MapPath("~/upload/thumb/");
+        v.thumbPath = Server.MapPath("~/upload/thumb");
         up.ValueChange(v);
         bool ok = up.Up(imgInput, imgName.Text);
         AlertHandleSucess(ok, result, "上传图片");

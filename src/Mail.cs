@@ -35,14 +35,18 @@ namespace DorriNex
         {
             try
             {
-                SmtpClient client = new SmtpClient(server);
-                client.UseDefaultCredentials = false;
-                client.Credentials = new NetworkCredential(user, pwd);
-                client.DeliveryMethod = SmtpDeliveryMethod.Network;
-                MailMessage mailMessage = new MailMessage(user, receiver, title, content);
-                mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
-                mailMessage.IsBodyHtml = true;
-                client.Send(mailMessage);
+                using (SmtpClient client = new SmtpClient(server))
+                {
+                    client.UseDefaultCredentials = false;
+                    client.Credentials = new NetworkCredential(user, pwd);
+                    client.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    using (MailMessage mailMessage = new MailMessage(user, receiver, title, content))
+                    {
+                        mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
+                        mailMessage.IsBodyHtml = true;
+                        client.Send(mailMessage);
+                    }
+                }
                 return true;
             }
             catch (Exception exc)

@@ -49,6 +49,20 @@ namespace DorriNex.Tests
         }
 
         [Fact]
+        public void ThumbOfBrokenImageRecordsError()
+        {
+            string dir = NewDir();
+            System.IO.File.WriteAllText(dir + "bad.png", "not an image");
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "error.log");
+            System.IO.File.Delete(log);
+            var up = new UpImage();
+            up.ValueChange(new UpImage.ImgValue { thumbPath = dir + "thumb/" });
+            up.GreateThumb(dir + "bad.png", dir + "thumb/bad.jpg", 30, 30, "Cut");
+            Assert.Contains("图片生成缩略图出错", System.IO.File.ReadAllText(log));
+            Assert.False(System.IO.File.Exists(dir + "thumb/bad.jpg"));
+        }
+
+        [Fact]
         public void TextWaterMarkChangesPictureAndRemovesSource()
         {
             string dir = NewDir();

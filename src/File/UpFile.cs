@@ -36,7 +36,7 @@ namespace DorriNex.File
                         {
                             Directory.CreateDirectory(this.filePath);
                         }
-                        upfile.PostedFile.SaveAs(this.filePath + fileName);//保存文件
+                        upfile.PostedFile.SaveAs(Path.Combine(this.filePath, fileName));//保存文件
                         this.path = path + fileName;//保存相对路径
                         return true;
                     }

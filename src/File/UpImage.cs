@@ -96,9 +96,10 @@ namespace DorriNex.File
                     {
                         return false;
                     }
+                    bool waterMark = showWaterMark;
                     if (exName == ".gif")                       //如果是gif图片则不显示水印
                     {
-                        showWaterMark = false;
+                        waterMark = false;
                     }
                     this.fileName = this.fileName + exName; //判断完文件大小后组合文件名
                     try
@@ -107,20 +108,20 @@ namespace DorriNex.File
                         {
                             Directory.CreateDirectory(this.filePath);
                         }
-                        if (showWaterMark)
+                        if (waterMark)
                         {
-                            upfile.PostedFile.SaveAs(filePath + "old_" + this.fileName);
-                            AddWaterMark(filePath + "old_" + this.fileName, filePath + this.fileName);
+                            upfile.PostedFile.SaveAs(Path.Combine(filePath, "old_" + this.fileName));
+                            AddWaterMark(Path.Combine(filePath, "old_" + this.fileName), Path.Combine(filePath, this.fileName));
                         }
                         else
                         {
-                            upfile.PostedFile.SaveAs(filePath + this.fileName);//保存文件
+                            upfile.PostedFile.SaveAs(Path.Combine(filePath, this.fileName));//保存文件
                         }
                         if (haveThumb)  //要生成缩略图，生成
                         {
                             GreateThumb(
-                                filePath + this.fileName,
-                                thumbPath + this.fileName,
+                                Path.Combine(filePath, this.fileName),
+                                Path.Combine(thumbPath, this.fileName),
                                 thumbW,
                                 thumbH,
                                 this.thumbType
@@ -136,7 +137,7 @@ namespace DorriNex.File
                     }
                     finally
                     {
-                        System.IO.File.Delete(this.imgPath + "old_" + fileName);//删除用于删除的前的图片缓存
+                        System.IO.File.Delete(Path.Combine(filePath ?? "", "old_" + this.fileName));//删除加水印前的图片缓存
                     }
                 }
             }
@@ -175,10 +176,9 @@ namespace DorriNex.File
                                 );
                             break;
                         case "T":
-                            waterMarkText = waterMarkText + this.imgWaterTextCopyRight;
                             addWaterMarkText(
                                 pic,
-                                waterMarkText,
+                                waterMarkText + this.imgWaterTextCopyRight,
                                 waterMarkPosition,
                                 picture.Width,
                                 picture.Height
@@ -186,10 +186,12 @@ namespace DorriNex.File
                             break;
                     }
                 }
+                pic.Dispose();
             }
             catch (Exception exc)
             {
                 Error.Record("图片添加水印出错", exc.ToString());
+                picture.Dispose();
                 if (System.IO.File.Exists(oldpath))
                 {
                     System.IO.File.Delete(oldpath);
@@ -228,6 +230,7 @@ namespace DorriNex.File
                 int i;
                 for (i = 0; i < 5; i++)
                 {
+                    crFont?.Dispose();
                     crFont = new Font("arial", sizes[i], FontStyle.Bold);
                     crSize = picture.MeasureString(waterMarkText, crFont);
                     if ((UInt16)crSize.Width < (UInt16)width)
@@ -284,6 +287,7 @@ namespace DorriNex.File
                     );
                 semiTransBrush2.Dispose();
                 semiTransBrush.Dispose();
+                crFont.Dispose();
             }
             catch (Exception exc)
             {
@@ -467,6 +471,7 @@ namespace DorriNex.File
                     new System.Drawing.Rectangle(x, y, ow, oh),
                     System.Drawing.GraphicsUnit.Pixel
                    );
+                g.Dispose();
                 bitmap.Save(thumbnailPath, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             catch (Exception exc)
@@ -475,8 +480,8 @@ namespace DorriNex.File
             }
             finally
             {
-                originalImage.Dispose();
-                bitmap.Dispose();
+                originalImage?.Dispose();
+                bitmap?.Dispose();
             }
         }
     }
