@@ -228,7 +228,7 @@ namespace DorriNex.File
 
                 SizeF crSize = new SizeF();
                 int i;
-                for (i = 0; i < 5; i++)
+                for (i = 0; i < sizes.Length; i++)
                 {
                     crFont?.Dispose();
                     crFont = new Font("arial", sizes[i], FontStyle.Bold);
@@ -243,20 +243,20 @@ namespace DorriNex.File
                 switch (waterMarkPosition)
                 {
                     case "TL":
-                        xpos = ((float)width * (float).01) + (crSize.Width / 2);
-                        ypos = (float)height * (float).01;
+                        xpos = (width * .01f) + (crSize.Width / 2);
+                        ypos = height * .01f;
                         break;
                     case "TR":
-                        xpos = ((float)width * (float).99) - (crSize.Width / 2);
-                        ypos = (float)height * (float).01;
+                        xpos = (width * .99f) - (crSize.Width / 2);
+                        ypos = height * .01f;
                         break;
                     case "BR":
-                        xpos = ((float)width * (float).99) - (crSize.Width / 2);
-                        ypos = ((float)height * (float).99) - crSize.Height;
+                        xpos = (width * .99f) - (crSize.Width / 2);
+                        ypos = (height * .99f) - crSize.Height;
                         break;
                     case "BL":
-                        xpos = ((float)width * (float).01) + (crSize.Width / 2);
-                        ypos = ((float)height * (float).99) - crSize.Height;
+                        xpos = (width * .01f) + (crSize.Width / 2);
+                        ypos = (height * .99f) - crSize.Height;
                         break;
                 }
 
@@ -437,7 +437,7 @@ namespace DorriNex.File
                         towidth = originalImage.Width * height / originalImage.Height;
                         break;
                     case "Cut":
-                        if ((double)originalImage.Width / (double)originalImage.Height > (double)towidth / (double)toheight)
+                        if ((double)originalImage.Width / originalImage.Height > (double)towidth / toheight)
                         {
                             oh = originalImage.Height;
                             ow = originalImage.Height * towidth / toheight;
