@@ -327,8 +327,8 @@ namespace DorriNex.File
                 int xpos = 0;
                 int ypos = 0;
 
-                int WatermarkX = 0;
-                int WatermarkY = 0;
+                int WatermarkWidth = 0;
+                int WatermarkHeight = 0;
                 double WatermarkPicRatio = 1;//水印图片的缩小比例                
                 if (width > watermark.Width * 4 && height > watermark.Height * 4)
                 {
@@ -353,8 +353,8 @@ namespace DorriNex.File
                         WatermarkPicRatio = Convert.ToDouble(width / 4) /
                             Convert.ToDouble(watermark.Width);
                 }
-                WatermarkX = Convert.ToInt32((watermark.Width) * WatermarkPicRatio);
-                WatermarkY = Convert.ToInt32((watermark.Height) * WatermarkPicRatio);
+                WatermarkWidth = Convert.ToInt32((watermark.Width) * WatermarkPicRatio);
+                WatermarkHeight = Convert.ToInt32((watermark.Height) * WatermarkPicRatio);
                 switch (waterMarkPosition)
                 {
                     case "TL":
@@ -362,16 +362,16 @@ namespace DorriNex.File
                         ypos = 10;
                         break;
                     case "TR":
-                        xpos = width - WatermarkX - 10;
+                        xpos = width - WatermarkWidth - 10;
                         ypos = 10;
                         break;
                     case "BR":
-                        xpos = width - WatermarkX - 10;
-                        ypos = height - WatermarkY - 10;
+                        xpos = width - WatermarkWidth - 10;
+                        ypos = height - WatermarkHeight - 10;
                         break;
                     case "BL":
                         xpos = 10;
-                        ypos = height - WatermarkY - 10;
+                        ypos = height - WatermarkHeight - 10;
                         break;
                 }
 
@@ -380,7 +380,7 @@ namespace DorriNex.File
                     watermark,
                     new Rectangle(
                         xpos, ypos,
-                        WatermarkX, WatermarkY
+                        WatermarkWidth, WatermarkHeight
                         ),
                         0, 0,
                         watermark.Width, watermark.Height,
